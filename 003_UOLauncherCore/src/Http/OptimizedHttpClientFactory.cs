@@ -6,21 +6,19 @@ namespace UOLauncher.Core.Http;
 public class OptimizedHttpClientFactory : IHttpClientFactory
 {
     /// <summary>
-    /// Both clients are static, so every factory instance hands out the same two HttpClient objects
-    /// and their handlers stay alive for the whole process.
+    /// The pooled handlers are shared by every client this factory hands out, so connections are
+    /// reused; each call gets its own client bound to the URL it asked for.
     /// </summary>
-    private static readonly HttpClient _sharedClient = CreateSharedClient();
-    private static readonly HttpClient _downloadClient = CreateDownloadClient();
+    private static readonly SocketsHttpHandler _sharedHandler = CreateSharedHandler();
+    private static readonly SocketsHttpHandler _downloadHandler = CreateDownloadHandler();
     
     /// <summary>
     /// Obtiene un HttpClient optimizado para API calls
     /// </summary>
     public HttpClient CreateClient(string baseUrl)
     {
-        // Usar client compartido para mejor pooling de conexiones
-        var client = _sharedClient;
-        // The address is set on the shared instance, so every caller holding this client sees the
-        // base URL of the most recent call.
+        // Usar handler compartido para mejor pooling de conexiones
+        var client = CreateSharedClient();
         client.BaseAddress = new Uri(EnsureTrailingSlash(baseUrl));
         return client;
     }
@@ -30,20 +28,18 @@ public class OptimizedHttpClientFactory : IHttpClientFactory
     /// </summary>
     public HttpClient CreateDownloadClient(string baseUrl)
     {
-        var client = _downloadClient;
-        // This is the same shared download instance, so the base URL follows the latest caller, as
-        // with the API client.
+        var client = CreateDownloadClient();
         client.BaseAddress = new Uri(EnsureTrailingSlash(baseUrl));
         return client;
     }
 
     /// <summary>
-    /// API client: at most 50 connections per server, each recycled after 10 minutes so DNS changes
+    /// API handler: at most 50 connections per server, each recycled after 10 minutes so DNS changes
     /// are picked up.
     /// </summary>
-    private static HttpClient CreateSharedClient()
+    private static SocketsHttpHandler CreateSharedHandler()
     {
-        var handler = new SocketsHttpHandler
+        return new SocketsHttpHandler
         {
             // === POOLING AVANZADO ===
             PooledConnectionLifetime = TimeSpan.FromMinutes(10),
@@ -54,14 +50,16 @@ public class OptimizedHttpClientFactory : IHttpClientFactory
             // === ALTA VELOCIDAD ===
             UseCookies = false, // No necesario para descargas
         };
+    }
 
+    private static HttpClient CreateSharedClient()
+    {
         // The 5-minute timeout applies to each request sent through this client.
-        var client = new HttpClient(handler)
+        var client = new HttpClient(_sharedHandler, disposeHandler: false)
         {
             Timeout = TimeSpan.FromMinutes(5) // Timeout extendido para archivos grandes
         };
 
-        // Headers are set once here because the client is created once.
         ConfigureClientHeaders(client);
         return client;
     }
@@ -69,11 +67,11 @@ public class OptimizedHttpClientFactory : IHttpClientFactory
     /// <summary>
     /// Crea cliente HTTP específico y ultra-optimizado para descargas
     /// </summary>
-    private static HttpClient CreateDownloadClient()
+    private static SocketsHttpHandler CreateDownloadHandler()
     {
-        // Download client: up to 100 connections per server, with a longer lifetime and idle time
-        // than the API client to keep parallel file transfers on warm connections.
-        var handler = new SocketsHttpHandler
+        // Download handler: up to 100 connections per server, with a longer lifetime and idle time
+        // than the API handler to keep parallel file transfers on warm connections.
+        return new SocketsHttpHandler
         {
             // === SUPER AGGRESSIVE POOLING PARA ALTA VELOCIDAD ===
             PooledConnectionLifetime = TimeSpan.FromMinutes(15),
@@ -84,9 +82,12 @@ public class OptimizedHttpClientFactory : IHttpClientFactory
             // === OPTIMIZACIONES EXTREMAS ===
             UseCookies = false, // No necesario, reduce overhead
         };
+    }
 
+    private static HttpClient CreateDownloadClient()
+    {
         // The 30-minute limit applies per request, so one very large file must finish within it.
-        var client = new HttpClient(handler)
+        var client = new HttpClient(_downloadHandler, disposeHandler: false)
         {
             Timeout = TimeSpan.FromMinutes(30), // Timeout muy largo para archivos grandes
         };

@@ -1,0 +1,40 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using UOLauncher.Core.Http;
+
+namespace UOLauncher.Tests.Core;
+
+public class OptimizedHttpClientFactoryTests
+{
+    [Fact]
+    public async Task EachClientKeepsItsOwnBaseAddressAfterARequest()
+    {
+        using var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        var serve = Task.Run(async () =>
+        {
+            using var socket = await listener.AcceptSocketAsync();
+            var buffer = new byte[4096];
+            await socket.ReceiveAsync(buffer);
+            await socket.SendAsync(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 2\r\nConnection: close\r\n\r\nok"));
+        });
+
+        var factory = new OptimizedHttpClientFactory();
+        var first = factory.CreateClient($"http://127.0.0.1:{port}");
+        Assert.Equal("ok", await first.GetStringAsync("ping"));
+        await serve;
+
+        var second = factory.CreateClient("http://other.invalid/api");
+        var download = factory.CreateDownloadClient("http://files.invalid");
+
+        Assert.Equal($"http://127.0.0.1:{port}/", first.BaseAddress!.ToString());
+        Assert.Equal("http://other.invalid/api/", second.BaseAddress!.ToString());
+        Assert.Equal("http://files.invalid/", download.BaseAddress!.ToString());
+        Assert.Equal("UOLauncher-Downloader/1.0.1", download.DefaultRequestHeaders.UserAgent.ToString());
+        Assert.Equal("*/*", download.DefaultRequestHeaders.Accept.ToString());
+        Assert.Equal(TimeSpan.FromMinutes(30), download.Timeout);
+        Assert.Equal(TimeSpan.FromMinutes(5), second.Timeout);
+    }
+}
