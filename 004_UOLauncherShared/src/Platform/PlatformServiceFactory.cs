@@ -1,0 +1,40 @@
+using System.Diagnostics;
+
+namespace UOLauncher.Shared.Platform;
+
+/// <summary>
+/// Picks the platform behaviour for the operating system the launcher runs on.
+/// </summary>
+public static class PlatformServiceFactory
+{
+    public static IPlatformService Create() => new PlatformService(
+        OperatingSystem.IsWindows() ? "windows" : OperatingSystem.IsMacOS() ? "osx" : "linux");
+
+    private sealed class PlatformService(string platformId) : IPlatformService
+    {
+        public string PlatformId => platformId;
+
+        // The tray has no host to show in on Linux desktops in general.
+        public bool IsTraySupported => platformId != "linux";
+
+        public bool IsRunningAsAdministrator() => Environment.IsPrivilegedProcess;
+
+        public void OpenUrl(string url)
+        {
+            var startInfo = platformId switch
+            {
+                "windows" => new ProcessStartInfo(url) { UseShellExecute = true },
+                "osx" => new ProcessStartInfo("open", url),
+                _ => new ProcessStartInfo("xdg-open", url)
+            };
+            Process.Start(startInfo);
+        }
+
+        public void EnsureExecutable(string path)
+        {
+            if (platformId == "windows")
+                return;
+            File.SetUnixFileMode(path, File.GetUnixFileMode(path) | UnixFileMode.UserExecute);
+        }
+    }
+}
