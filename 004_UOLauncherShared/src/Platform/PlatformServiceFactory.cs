@@ -32,7 +32,7 @@ public static class PlatformServiceFactory
 
         public void EnsureExecutable(string path)
         {
-            if (platformId == "windows")
+            if (OperatingSystem.IsWindows())
                 return;
             File.SetUnixFileMode(path, File.GetUnixFileMode(path) | UnixFileMode.UserExecute);
         }

@@ -1,16 +1,355 @@
+using System.Text.Json;
 using Microsoft.Extensions.Configuration;
+using UOLauncher.Shared.GameClients;
 using UOLauncher.Shared.Models;
 using UOLauncher.Shared.Platform;
 
 namespace UOLauncher.Shared.Services;
 
-// SKELETON (issue 5 fills it): signatures only.
+/// <summary>
+/// Loads user settings from the roaming AppData folder and overlays values from the launcher's
+/// configuration. Results are cached in memory until invalidated.
+/// Port of 001 Services/SettingsService.cs; messages go through IUserNotifier.
+/// </summary>
 public class SettingsService : ISettingsService
 {
-    public SettingsService(IPlatformService platform, IPermissionService permissionService, IUserNotifier notifier, IConfiguration configuration) { }
-    public LauncherSettings GetSettings() => throw new NotImplementedException();
-    public Task<LauncherSettings> LoadSettingsAsync() => throw new NotImplementedException();
-    public Task SaveSettingsAsync(LauncherSettings settings) => throw new NotImplementedException();
-    public void InvalidateCache() => throw new NotImplementedException();
-    public Task<bool> AutoDetectClientPathsAsync() => throw new NotImplementedException();
+    private readonly string _settingsPath;
+    private LauncherSettings? _cachedSettings;
+    private readonly IConfiguration _configuration;
+    private readonly IPermissionService _permissionService;
+    private readonly IUserNotifier _notifier;
+    private readonly IPlatformService _platform;
+
+    public SettingsService(IPlatformService platform, IPermissionService permissionService, IUserNotifier notifier, IConfiguration configuration)
+    {
+        _platform = platform;
+        _permissionService = permissionService;
+        _notifier = notifier;
+        _configuration = configuration;
+
+        var launcherFolder = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+            "NorveRioLauncher"
+        );
+
+        // EnsureSettingsDirectory is async void, so the constructor does not wait for it, and any
+        // elevation prompt it raises can still be open after construction ends.
+        EnsureSettingsDirectory(launcherFolder);
+        _settingsPath = Path.Combine(launcherFolder, "settings.json");
+    }
+
+    private async void EnsureSettingsDirectory(string launcherFolder)
+    {
+        try
+        {
+            if (!Directory.Exists(launcherFolder))
+            {
+                // Tests whether the parent folder allows a new subfolder, so that elevation is
+                // only asked for when creating the folder would fail.
+                if (!_permissionService.CanCreateDirectory(Path.GetDirectoryName(launcherFolder) ?? string.Empty))
+                {
+                    // Tenta elevar privilégios
+                    await _permissionService.EnsureDirectoryPermissionsAsync(launcherFolder);
+                    return;
+                }
+                Directory.CreateDirectory(launcherFolder);
+            }
+        }
+        catch (Exception ex)
+        {
+            // Se falhar, mostra uma mensagem orientando o usuário
+            await _notifier.ShowWarningAsync(
+                "Aviso de Permissão",
+                "Erro ao criar diretório de configurações: " + ex.Message + Environment.NewLine +
+                "O launcher pode não funcionar corretamente.");
+        }
+    }
+
+    public async Task<LauncherSettings> LoadSettingsAsync()
+    {
+        // Synchronous work wrapped in a completed task. File reads here block the caller.
+        return await Task.FromResult(GetSettings());
+    }
+
+    public LauncherSettings GetSettings()
+    {
+        if (_cachedSettings != null)
+        {
+            Console.WriteLine($"[DEBUG SETTINGS] Retornando cache: MaxDownloadThreads={_cachedSettings.MaxDownloadThreads}");
+            return _cachedSettings;
+        }
+
+        try
+        {
+            if (File.Exists(_settingsPath))
+            {
+                var json = File.ReadAllText(_settingsPath);
+                // A file holding JSON null falls back to the defaults, but the overlay below still
+                // applies to it.
+                _cachedSettings = JsonSerializer.Deserialize<LauncherSettings>(json) ?? GetDefaultSettings();
+                Console.WriteLine($"[DEBUG SETTINGS] Carregado do arquivo usuário: MaxDownloadThreads={_cachedSettings.MaxDownloadThreads}");
+
+                var configValue = _configuration.GetValue<int>("LauncherSettings:MaxDownloadThreads", _cachedSettings.MaxDownloadThreads);
+                Console.WriteLine($"[DEBUG SETTINGS] Valor do appsettings.json: MaxDownloadThreads={configValue}");
+
+                _cachedSettings.MaxDownloadThreads = configValue;
+
+                // Garante que a URL do servidor esteja correta
+                if (string.IsNullOrEmpty(_cachedSettings.ServerUrl))
+                {
+                    _cachedSettings.ServerUrl = GetServerUrlFromConfig();
+                }
+
+                Console.WriteLine($"[DEBUG SETTINGS] Valor FINAL: MaxDownloadThreads={_cachedSettings.MaxDownloadThreads}");
+            }
+            else
+            {
+                _cachedSettings = GetDefaultSettings();
+                Console.WriteLine($"[DEBUG SETTINGS] Usando configurações padrão: MaxDownloadThreads={_cachedSettings.MaxDownloadThreads}");
+            }
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine($"[DEBUG SETTINGS] Erro ao carregar configurações: {ex.Message}");
+            // A corrupt or unreadable file gives defaults, which are cached. The file on disk is
+            // left as it is.
+            _cachedSettings = GetDefaultSettings();
+        }
+
+        return _cachedSettings;
+    }
+
+    public async Task SaveSettingsAsync(LauncherSettings settings)
+    {
+        try
+        {
+            // Verifica e solicita permissões se necessário
+            if (!await _permissionService.EnsureFilePermissionsAsync(_settingsPath))
+            {
+                // Thrown here so that it is caught just below and shown as a message, not passed
+                // on to the caller.
+                throw new UnauthorizedAccessException("Não foi possível obter permissões para salvar configurações");
+            }
+
+            var json = JsonSerializer.Serialize(settings, new JsonSerializerOptions { WriteIndented = true });
+            await File.WriteAllTextAsync(_settingsPath, json);
+            _cachedSettings = settings;
+        }
+        catch (UnauthorizedAccessException)
+        {
+            await _notifier.ShowErrorAsync(
+                "Erro de Permissão",
+                "Acesso negado ao salvar configurações." + Environment.NewLine +
+                "Execute o launcher como Administrador.");
+        }
+        catch (Exception ex)
+        {
+            throw new Exception($"Erro ao salvar configurações: {ex.Message}", ex);
+        }
+    }
+
+    /// <summary>
+    /// Forces the next GetSettings call to read from disk again.
+    /// </summary>
+    public void InvalidateCache()
+    {
+        _cachedSettings = null;
+        Console.WriteLine($"[DEBUG SETTINGS] Cache de configurações invalidado");
+    }
+
+    private string GetServerUrlFromConfig()
+    {
+        return _configuration["LauncherSettings:ServerUrl"] ?? "https://norverioshard.example:5002";
+    }
+
+    /// <summary>
+    /// This has a side effect: each call to build default settings creates the folder in the user
+    /// profile.
+    /// </summary>
+    private string GetDefaultGamePath()
+    {
+        var defaultPath = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.UserProfile),
+            "NorveRio Shard"
+        );
+        Directory.CreateDirectory(defaultPath);
+        return defaultPath;
+    }
+
+    private LauncherSettings GetDefaultSettings()
+    {
+        // Busca valores das configurações ou usa padrões internos
+        var defaultThreads = _configuration.GetValue<int>("LauncherSettings:MaxDownloadThreads", 8);
+        var defaultAutoUpdate = _configuration.GetValue<bool>("LauncherSettings:AutoUpdate", true);
+        var defaultMinimizeToTray = _configuration.GetValue<bool>("LauncherSettings:MinimizeToTray", true);
+        var defaultCheckUpdates = _configuration.GetValue<bool>("LauncherSettings:CheckUpdatesOnStartup", true);
+        var defaultLanguage = _configuration.GetValue<string>("LauncherSettings:Language", "pt-BR");
+
+        return new LauncherSettings
+        {
+            GamePath = GetDefaultGamePath(),
+            Language = defaultLanguage!,
+            ServerName = "NorveRio",
+            ServerUrl = GetServerUrlFromConfig(),
+            AutoCheckUpdates = defaultCheckUpdates,
+            CloseAfterLaunch = false,
+            MaxDownloadThreads = defaultThreads,
+            AutoUpdate = defaultAutoUpdate,
+            MinimizeToTray = defaultMinimizeToTray
+        };
+    }
+
+    // Busca automática dos executáveis dos clientes
+    public async Task<bool> AutoDetectClientPathsAsync()
+    {
+        try
+        {
+            var settings = await LoadSettingsAsync();
+
+            // Both client paths are searched only under GamePath. If that folder is missing,
+            // nothing is detected.
+            if (string.IsNullOrEmpty(settings.GamePath) || !Directory.Exists(settings.GamePath))
+            {
+                Console.WriteLine($"[AUTO-DETECT] Caminho do jogo não configurado ou não existe");
+                return false;
+            }
+
+            bool pathsUpdated = false;
+            // Executable names and first default sub-folders come from this platform's known profiles.
+            var clients = KnownGameClients.ForPlatform(_platform.PlatformId);
+            var classicExecutable = clients.First(c => c.Id == KnownGameClients.ClassicUO).ExecutablePath;
+            var tazuoExecutable = clients.First(c => c.Id == KnownGameClients.TazUO).ExecutablePath;
+
+            // Busca ClassicUO se não estiver configurado ou se o caminho estiver incorreto
+            if (string.IsNullOrEmpty(settings.ClassicUOPath) || !File.Exists(settings.ClassicUOPath))
+            {
+                var classicPath = FindClientExecutable(settings.GamePath, Path.GetFileName(classicExecutable),
+                    new[] {
+                        Path.GetDirectoryName(classicExecutable)!,
+                        "ClassicUO"
+                    });
+
+                if (!string.IsNullOrEmpty(classicPath))
+                {
+                    settings.ClassicUOPath = classicPath;
+                    pathsUpdated = true;
+                    Console.WriteLine($"[AUTO-DETECT] ✅ ClassicUO encontrado: {classicPath}");
+                }
+                else
+                {
+                    Console.WriteLine($"[AUTO-DETECT] ⚠️ ClassicUO não encontrado");
+                }
+            }
+
+            // Busca TazUO se não estiver configurado ou se o caminho estiver incorreto
+            if (string.IsNullOrEmpty(settings.TazUOPath) || !File.Exists(settings.TazUOPath))
+            {
+                var tazuoPath = FindClientExecutable(settings.GamePath, Path.GetFileName(tazuoExecutable),
+                    new[] {
+                        Path.GetDirectoryName(tazuoExecutable)!,
+                        Path.Combine("TazUO", "TazUO"),
+                        "TazUO"
+                    });
+
+                if (!string.IsNullOrEmpty(tazuoPath))
+                {
+                    settings.TazUOPath = tazuoPath;
+                    pathsUpdated = true;
+                    Console.WriteLine($"[AUTO-DETECT] ✅ TazUO encontrado: {tazuoPath}");
+                }
+                else
+                {
+                    Console.WriteLine($"[AUTO-DETECT] ⚠️ TazUO não encontrado");
+                }
+            }
+
+            // Salva as configurações se algum caminho foi atualizado
+            if (pathsUpdated)
+            {
+                // Saving goes through the permission check, which may ask for elevation.
+                await SaveSettingsAsync(settings);
+                Console.WriteLine($"[AUTO-DETECT] Configurações atualizadas com caminhos detectados");
+                return true;
+            }
+
+            return false;
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine($"[AUTO-DETECT] Erro ao detectar clientes: {ex.Message}");
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// Tries the known subfolders in order and returns the first match. Only after that does it
+    /// fall back to a depth-limited recursive search, whose result depends on the order the folders
+    /// are listed.
+    /// </summary>
+    private string? FindClientExecutable(string gamePath, string executableName, string[] defaultPaths)
+    {
+        // Tenta caminhos padrão primeiro
+        foreach (var defaultPath in defaultPaths)
+        {
+            var fullPath = Path.Combine(gamePath, defaultPath, executableName);
+            if (File.Exists(fullPath))
+            {
+                Console.WriteLine($"[AUTO-DETECT] Encontrado em caminho padrão: {fullPath}");
+                return fullPath;
+            }
+        }
+
+        // Busca recursiva em todo o diretório do jogo
+        try
+        {
+            // Depth 0 is gamePath itself, so files up to 5 folders below it are found.
+            var foundFile = SearchForExecutable(gamePath, executableName, 0, 5); // Máximo 5 níveis
+            if (!string.IsNullOrEmpty(foundFile))
+            {
+                Console.WriteLine($"[AUTO-DETECT] Encontrado após busca: {foundFile}");
+                return foundFile;
+            }
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine($"[AUTO-DETECT] Erro na busca recursiva: {ex.Message}");
+        }
+
+        return null;
+    }
+
+    private string? SearchForExecutable(string directory, string fileName, int currentDepth, int maxDepth)
+    {
+        if (currentDepth > maxDepth)
+            return null;
+
+        try
+        {
+            // Verifica se o arquivo existe no diretório atual
+            var filePath = Path.Combine(directory, fileName);
+            if (File.Exists(filePath))
+                return filePath;
+
+            // Busca em subdiretórios
+            var subDirectories = Directory.GetDirectories(directory);
+            foreach (var subDir in subDirectories)
+            {
+                // Unreadable folders are skipped without aborting the search, so a match in a
+                // sibling folder can still be found.
+                var result = SearchForExecutable(subDir, fileName, currentDepth + 1, maxDepth);
+                if (!string.IsNullOrEmpty(result))
+                    return result;
+            }
+        }
+        catch (UnauthorizedAccessException)
+        {
+            // Ignora diretórios sem permissão de acesso
+        }
+        catch (Exception)
+        {
+            // Ignora outros erros de acesso
+        }
+
+        return null;
+    }
 }
