@@ -1,20 +1,54 @@
 using UOLauncher.Core.Models.Clients;
+using UOLauncher.Shared.GameClients;
 using UOLauncher.Shared.Models;
 using UOLauncher.Shared.Platform;
 using UOLauncher.Shared.Services;
 
 namespace UOLauncher.Shared.Clients;
 
-// SKELETON (issue 6 fills it): signatures only.
+/// <summary>
+/// The game clients offered for this platform and where their executables are.
+/// </summary>
 public class ClientCatalogService
 {
-    public ClientCatalogService(ApiService apiService, IPlatformService platform) { }
+    private readonly ApiService _apiService;
+    private readonly IPlatformService _platform;
+
+    public ClientCatalogService(ApiService apiService, IPlatformService platform)
+    {
+        _apiService = apiService;
+        _platform = platform;
+    }
+
     /// <summary>The server's profiles for this platform; KnownGameClients for it when the server has none.</summary>
-    public Task<List<GameClientProfile>> GetClientsAsync() => throw new NotImplementedException();
+    public async Task<List<GameClientProfile>> GetClientsAsync()
+    {
+        var catalog = await _apiService.GetGameClientsAsync();
+        var clients = catalog.Clients.Where(c => c.Platform == _platform.PlatformId).ToList();
+        return clients.Count > 0 ? clients : KnownGameClients.ForPlatform(_platform.PlatformId);
+    }
+
     /// <summary>
     /// 001's path rule: the configured path (ClassicUOPath/TazUOPath) when that file exists, else GamePath +
     /// the profile's ExecutablePath; null when neither can be formed (no game folder, unknown client).
     /// The caller checks that the returned file exists.
     /// </summary>
-    public Task<string?> ResolveExecutablePathAsync(string clientId, LauncherSettings settings) => throw new NotImplementedException();
+    public async Task<string?> ResolveExecutablePathAsync(string clientId, LauncherSettings settings)
+    {
+        var configuredPath = clientId switch
+        {
+            KnownGameClients.ClassicUO => settings.ClassicUOPath,
+            KnownGameClients.TazUO => settings.TazUOPath,
+            _ => null
+        };
+        if (!string.IsNullOrEmpty(configuredPath) && File.Exists(configuredPath))
+            return configuredPath;
+        if (string.IsNullOrEmpty(settings.GamePath))
+            return null;
+
+        var profile = (await GetClientsAsync()).FirstOrDefault(c => c.Id == clientId);
+        return profile == null
+            ? null
+            : Path.Combine(settings.GamePath, profile.ExecutablePath.Replace('/', Path.DirectorySeparatorChar));
+    }
 }

@@ -1,11 +1,37 @@
+using System.Net.Http.Headers;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 
 namespace UOLauncher.Shared.Services;
 
-// SKELETON (issue 6 fills it): signatures only.
+/// <summary>
+/// Puts the launcher's fixed JWT on the shared HttpClient, so every later request carries it.
+/// </summary>
 public class AuthService
 {
-    public AuthService(HttpClient httpClient, IConfiguration configuration, ILogger<AuthService> logger) { }
-    public Task<bool> ConfigureAuthenticationAsync() => throw new NotImplementedException();
+    private readonly HttpClient _httpClient;
+    private readonly IConfiguration _configuration;
+    private readonly ILogger<AuthService> _logger;
+
+    public AuthService(HttpClient httpClient, IConfiguration configuration, ILogger<AuthService> logger)
+    {
+        _httpClient = httpClient;
+        _configuration = configuration;
+        _logger = logger;
+    }
+
+    /// <summary>False when no token is configured under Authentication:JwtToken.</summary>
+    public Task<bool> ConfigureAuthenticationAsync()
+    {
+        var token = _configuration["Authentication:JwtToken"];
+        if (string.IsNullOrEmpty(token))
+        {
+            _logger.LogError("[AUTH] Token JWT não configurado (Authentication:JwtToken)");
+            return Task.FromResult(false);
+        }
+
+        _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        Console.WriteLine("[AUTH] ✅ Token JWT configurado");
+        return Task.FromResult(true);
+    }
 }
