@@ -147,6 +147,9 @@ namespace UOLauncher.Client
             _updateService.OnVerificationProgress += OnVerificationProgress;
             _updateService.OnDownloadProgress += OnDownloadProgress;
             _updateService.OnPostDownloadVerification += OnPostDownloadVerification;
+            _updateService.OnDownloadStarted += StartDownload;
+            _updateService.OnDownloadStats += (bytes, total, speed, remaining) => UpdateDownloadInfo(bytes, total, _totalFiles - remaining, _totalFiles);
+            _updateService.OnFileCompleted += OnFileDownloadCompleted;
 
             Console.WriteLine("[DEBUG] MainWindow - Inicializando ViewModel");
             
@@ -172,6 +175,9 @@ namespace UOLauncher.Client
             
             // Carregar seleção de cliente
             LoadClientSelection();
+            
+            // Verificar arquivos uma vez ao iniciar, como o botão Verificar, quando configurado
+            if (_settingsService.GetSettings().AutoCheckUpdates) Loaded += (s, e) => VerifyButton_Click(VerifyButton, e);
             
             Console.WriteLine("[DEBUG] MainWindow - Construtor finalizado");
         }

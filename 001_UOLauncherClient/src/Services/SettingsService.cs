@@ -95,9 +95,7 @@ public class SettingsService : ISettingsService
                 _cachedSettings = JsonSerializer.Deserialize<LauncherSettings>(json) ?? GetDefaultSettings();
                 Console.WriteLine($"[DEBUG SETTINGS] Carregado do arquivo usuário: MaxDownloadThreads={_cachedSettings.MaxDownloadThreads}");
                 
-                // A missing key gives 0 here, not the default of 8 used in GetDefaultSettings, and
-                // that value replaces whatever the user file held.
-                var configValue = _configuration.GetValue<int>("LauncherSettings:MaxDownloadThreads", 0);
+                var configValue = _configuration.GetValue<int>("LauncherSettings:MaxDownloadThreads", _cachedSettings.MaxDownloadThreads);
                 Console.WriteLine($"[DEBUG SETTINGS] Valor do appsettings.json: MaxDownloadThreads={configValue}");
                 
                 _cachedSettings.MaxDownloadThreads = configValue;
