@@ -87,7 +87,7 @@ public class UpdateService
             return false;
         }
 
-        OnPostDownloadVerification?.Invoke(100, "Correção concluída: arquivos corrompidos baixados novamente");
+        OnPostDownloadVerification?.Invoke(100, $"Correção concluída: {corrupted.Count} arquivos baixados novamente");
         return true;
     }
 
