@@ -27,8 +27,9 @@ public class SettingsService : ISettingsService
         _notifier = notifier;
         _configuration = configuration;
 
+        // DoNotVerify: off Windows the config folder may not exist yet; it is created below.
         var launcherFolder = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify),
             "NorveRioLauncher"
         );
 

@@ -53,6 +53,7 @@ public class SettingsServiceTests
     public async Task SavedFileWinsOverConfigurationAndIsCachedUntilInvalidated()
     {
         using var home = new TempHome();
+        Directory.Delete(home.ConfigFolder); // a new Linux profile has no config folder yet
         var service = Create(("ServerUrl", ServerUrl));
         Assert.Equal("pt-BR", service.GetSettings().Language);
 
@@ -64,6 +65,7 @@ public class SettingsServiceTests
         Assert.Equal(home.Path, loaded.GamePath);
         Assert.Equal(ServerUrl, loaded.ServerUrl);
         Assert.Equal(5, loaded.MaxDownloadThreads);
+        Assert.True(File.Exists(home.SettingsFile));
         Assert.Equal(2, Create(("MaxDownloadThreads", "2")).GetSettings().MaxDownloadThreads);
 
         File.WriteAllText(home.SettingsFile, """{ "Language": "es-ES", "ServerUrl": "http://127.0.0.1:6000" }""");

@@ -13,7 +13,7 @@ public class MainViewModelTests
         await using var server = await StubServer.StartAsync();
         var recorder = new Recorder();
         var settings = await ViewModelKit.SettingsAsync(recorder, new LauncherSettings { GamePath = "", CloseAfterLaunch = true });
-        var (vm, _) = ViewModelKit.Main(server.Url, settings, recorder);
+        var (vm, _) = ViewModelKit.CreateMain(server.Url, settings, recorder);
         var closed = false;
         vm.CloseRequested += () => closed = true;
 
@@ -31,7 +31,7 @@ public class MainViewModelTests
     {
         using var home = new TempHome();
         var recorder = new Recorder();
-        var (vm, update) = ViewModelKit.Main("http://127.0.0.1:9/", await ViewModelKit.SettingsAsync(recorder), recorder);
+        var (vm, update) = ViewModelKit.CreateMain("http://127.0.0.1:9/", await ViewModelKit.SettingsAsync(recorder), recorder);
         const long MB = 1024 * 1024;
 
         ViewModelKit.Raise(update, "OnDownloadStarted", 100 * MB, 3);
@@ -58,7 +58,7 @@ public class MainViewModelTests
     {
         using var home = new TempHome();
         var recorder = new Recorder();
-        var (vm, update) = ViewModelKit.Main("http://127.0.0.1:9/", await ViewModelKit.SettingsAsync(recorder), recorder);
+        var (vm, update) = ViewModelKit.CreateMain("http://127.0.0.1:9/", await ViewModelKit.SettingsAsync(recorder), recorder);
 
         ViewModelKit.Raise(update, "OnVerificationProgress", 50, "Verificando arquivos... 5/10");
         Assert.Equal((true, "5/10 arquivos verificados"), (vm.IsVerifying, vm.VerificationProgress));

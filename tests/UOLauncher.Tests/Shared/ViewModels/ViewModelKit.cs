@@ -52,7 +52,7 @@ internal static class ViewModelKit
         return settings;
     }
 
-    public static (MainViewModel ViewModel, UpdateService Update) Main(string serverUrl, ISettingsService settings, Recorder recorder)
+    public static (MainViewModel ViewModel, UpdateService Update) CreateMain(string serverUrl, ISettingsService settings, Recorder recorder)
     {
         var http = new HttpClient { BaseAddress = new Uri(serverUrl) };
         var dispatcher = new InlineDispatcher();
