@@ -149,7 +149,6 @@ namespace UOLauncher.Client
             _updateService.OnPostDownloadVerification += OnPostDownloadVerification;
             _updateService.OnDownloadStarted += StartDownload;
             _updateService.OnDownloadStats += (bytes, total, speed, remaining) => UpdateDownloadInfo(bytes, total, _totalFiles - remaining, _totalFiles);
-            _updateService.OnFileCompleted += OnFileDownloadCompleted;
 
             Console.WriteLine("[DEBUG] MainWindow - Inicializando ViewModel");
             

@@ -8,5 +8,4 @@ namespace UOLauncher.Client.Services;
 public interface INewsService
 {
     Task<List<NewsItem>> GetNewsAsync();
-    Task<NewsItem?> GetNewsByIdAsync(string id);
 }

@@ -8,7 +8,6 @@ namespace UOLauncher.Client.Services;
 public interface IPermissionService
 {
     bool IsRunningAsAdministrator();
-    bool CanWriteToDirectory(string directoryPath);
     bool CanCreateDirectory(string parentPath);
     bool TestFileAccess(string filePath, FileAccess access);
     Task<bool> EnsureDirectoryPermissionsAsync(string directoryPath);

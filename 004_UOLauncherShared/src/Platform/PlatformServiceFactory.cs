@@ -19,16 +19,8 @@ public static class PlatformServiceFactory
 
         public bool IsRunningAsAdministrator() => Environment.IsPrivilegedProcess;
 
-        public void OpenUrl(string url)
-        {
-            var startInfo = platformId switch
-            {
-                "windows" => new ProcessStartInfo(url) { UseShellExecute = true },
-                "osx" => new ProcessStartInfo("open", url),
-                _ => new ProcessStartInfo("xdg-open", url)
-            };
-            Process.Start(startInfo);
-        }
+        // The shell opens it: the default browser on Windows, open on macOS, xdg-open on Linux.
+        public void OpenUrl(string url) => Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
 
         public void EnsureExecutable(string path)
         {

@@ -132,8 +132,13 @@ public partial class MainViewModel : ObservableObject
     /// <summary>
     /// What 001's window did when it opened: admin check, authentication, client choice and status,
     /// whether the game can start, the news, and the verification when AutoCheckUpdates is set.
+    /// Runs once; the window raises Opened again when it comes back from the tray.
     /// </summary>
-    public async Task InitializeAsync()
+    public Task InitializeAsync() => _initialization ??= InitializeOnceAsync();
+
+    private Task? _initialization;
+
+    private async Task InitializeOnceAsync()
     {
         CheckAdministratorStatus();
 
@@ -146,14 +151,15 @@ public partial class MainViewModel : ObservableObject
         Console.WriteLine("[DEBUG] MainWindow - Verificando se pode jogar");
         await CheckIfCanPlayAsync();
 
-        // Carregar notícias e conectar ao hub de notícias
-        await News.StartAsync();
+        // Carregar notícias e conectar ao hub de notícias, sem esperar por elas para verificar
+        var news = News.StartAsync();
 
         var settings = await _settingsService.LoadSettingsAsync();
         if (settings.AutoCheckUpdates)
         {
             await VerifyCommand.ExecuteAsync(null);
         }
+        await news;
     }
 
     private async Task CheckIfCanPlayAsync()
