@@ -13,6 +13,8 @@ public class ClientCatalogService
 {
     private readonly ApiService _apiService;
     private readonly IPlatformService _platform;
+    // The server's profiles for this platform, once it has given some; every status check resolves paths.
+    private List<GameClientProfile>? _serverClients;
 
     public ClientCatalogService(ApiService apiService, IPlatformService platform)
     {
@@ -23,9 +25,14 @@ public class ClientCatalogService
     /// <summary>The server's profiles for this platform; KnownGameClients for it when the server has none.</summary>
     public async Task<List<GameClientProfile>> GetClientsAsync()
     {
+        if (_serverClients != null)
+            return _serverClients;
+
         var catalog = await _apiService.GetGameClientsAsync();
         var clients = catalog.Clients.Where(c => c.Platform == _platform.PlatformId).ToList();
-        return clients.Count > 0 ? clients : KnownGameClients.ForPlatform(_platform.PlatformId);
+        if (clients.Count == 0)
+            return KnownGameClients.ForPlatform(_platform.PlatformId);
+        return _serverClients = clients;
     }
 
     /// <summary>
