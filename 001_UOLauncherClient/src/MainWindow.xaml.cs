@@ -416,7 +416,7 @@ namespace UOLauncher.Client
                     UseShellExecute = true
                 };
 
-                System.Diagnostics.Process.Start(startInfo);
+                System.Diagnostics.Process.Start(startInfo)?.Dispose();
                 Console.WriteLine($"[GAME] Started {_selectedClient} from {executablePath}");
                 
                 // Check if launcher should close after game starts
@@ -901,8 +901,8 @@ namespace UOLauncher.Client
                     // Implement retry logic
                     if (_newsRetryCount < _retryIntervals.Length - 1)
                     {
-                        _newsRetryCount++;
                         var retryInterval = _retryIntervals[_newsRetryCount];
+                        _newsRetryCount++;
                         _newsRefreshTimer.Interval = TimeSpan.FromSeconds(retryInterval);
                         System.Console.WriteLine($"[NEWS] 🔁 Retry {_newsRetryCount}/{_retryIntervals.Length - 1} - próxima tentativa em {retryInterval}s");
                     }
@@ -957,6 +957,7 @@ namespace UOLauncher.Client
                 // Update UI to show selected client
                 UpdateClientSelectionUI();
                 UpdateClientStatus();
+                CheckIfCanPlay();
             }
             catch (Exception ex)
             {

@@ -229,6 +229,7 @@ public class SettingsService : ISettingsService
         catch (Exception ex)
         {
             Console.WriteLine($"[DEBUG SETTINGS] Erro ao resetar configurações: {ex.Message}");
+            throw;
         }
     }
 

@@ -113,7 +113,7 @@ namespace UOLauncher.Client.ViewModels
                     WorkingDirectory = settings.GamePath
                 };
                 
-                Process.Start(startInfo);
+                Process.Start(startInfo)?.Dispose();
                 Status = "Jogo iniciado com sucesso!";
                 
                 // Minimizar launcher se configurado

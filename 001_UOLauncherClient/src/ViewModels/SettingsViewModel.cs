@@ -136,6 +136,7 @@ public partial class SettingsViewModel : ObservableObject
         try
         {
             var settings = _settingsService.GetSettings();
+            Settings = settings;
 
             // These null fallbacks match the field initializers, so a stored null shows the same
             // defaults as a fresh screen.
@@ -301,8 +302,8 @@ public partial class SettingsViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Persists the Settings object through the async service; the per-field properties are written
-    /// by SaveSettings instead.
+    /// Persists the Settings object, with the chosen game folder, through the async service; the
+    /// other per-field properties are written by SaveSettings instead.
     /// </summary>
     private async Task SaveSettingsAsync()
     {
@@ -310,6 +311,7 @@ public partial class SettingsViewModel : ObservableObject
         {
             IsLoading = true;
             StatusMessage = "Salvando configurações...";
+            Settings.GamePath = GamePath;
 
             // Validar configurações
             if (!ValidateSettings())
@@ -517,8 +519,7 @@ public partial class SettingsViewModel : ObservableObject
         try
         {
             // Starts from the stored settings rather than a new object, so values this screen does
-            // not edit field by field (such as Language and BackupPath) are written back
-            // unchanged.
+            // not edit field by field (such as Language) are written back unchanged.
             var settings = _settingsService.GetSettings();
 
             settings.GamePath = GamePath;
@@ -529,6 +530,7 @@ public partial class SettingsViewModel : ObservableObject
             settings.MinimizeToTray = MinimizeToTray;
             settings.ClassicUOPath = ClassicUOPath;
             settings.TazUOPath = TazUOPath;
+            settings.BackupPath = Settings.BackupPath;
 
             _settingsService.SaveSettings(settings);
 

@@ -1,3 +1,5 @@
+using System.Net;
+
 namespace UOLauncher.Core.Http;
 
 /// <summary>
@@ -49,6 +51,7 @@ public class OptimizedHttpClientFactory : IHttpClientFactory
             
             // === ALTA VELOCIDAD ===
             UseCookies = false, // No necesario para descargas
+            AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate, // Descomprime lo que pide Accept-Encoding
         };
     }
 
@@ -81,6 +84,7 @@ public class OptimizedHttpClientFactory : IHttpClientFactory
             
             // === OPTIMIZACIONES EXTREMAS ===
             UseCookies = false, // No necesario, reduce overhead
+            AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate, // Descomprime lo que pide Accept-Encoding
         };
     }
 

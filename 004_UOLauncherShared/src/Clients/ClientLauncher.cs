@@ -26,6 +26,6 @@ public class ClientLauncher
             UseShellExecute = _platform.PlatformId == "windows"
         };
 
-        Process.Start(startInfo);
+        Process.Start(startInfo)?.Dispose();
     }
 }

@@ -22,15 +22,12 @@ public class WindowsPermissionService : IPermissionService
     {
         try
         {
-            // For a missing directory, only a throwaway folder under the temp path is tried,
-            // so true here says nothing about whether directoryPath itself can be created.
+            // For a missing directory, creating a folder is tried under its nearest existing
+            // ancestor, where directoryPath itself would be created.
             if (!Directory.Exists(directoryPath))
             {
                 // Testa se pode criar o diretório
-                var tempDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-                Directory.CreateDirectory(tempDir);
-                Directory.Delete(tempDir);
-                return true;
+                return CanCreateDirectory(directoryPath);
             }
 
             // Testa se pode criar um arquivo temporário no diretório
@@ -57,15 +54,17 @@ public class WindowsPermissionService : IPermissionService
 
     /// <summary>
     /// Walks up to the nearest existing ancestor and tests creating a subfolder there. An empty
-    /// path makes Path.Combine build a relative path under the working directory.
+    /// path makes Path.Combine build a relative path under the working directory; a root that
+    /// does not exist, such as a drive that is not mounted, gives false.
     /// </summary>
     public bool CanCreateDirectory(string parentPath)
     {
         try
         {
-            if (!Directory.Exists(parentPath))
+            if (parentPath.Length > 0 && !Directory.Exists(parentPath))
             {
-                return CanCreateDirectory(Path.GetDirectoryName(parentPath) ?? string.Empty);
+                var parent = Path.GetDirectoryName(parentPath);
+                return parent != null && CanCreateDirectory(parent);
             }
 
             var testDir = Path.Combine(parentPath, $"test_dir_{Guid.NewGuid()}");

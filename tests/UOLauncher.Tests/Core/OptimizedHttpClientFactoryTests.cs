@@ -1,3 +1,4 @@
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -36,5 +37,31 @@ public class OptimizedHttpClientFactoryTests
         Assert.Equal("*/*", download.DefaultRequestHeaders.Accept.ToString());
         Assert.Equal(TimeSpan.FromMinutes(30), download.Timeout);
         Assert.Equal(TimeSpan.FromMinutes(5), second.Timeout);
+    }
+
+    [Fact]
+    public async Task GzipAnswersAreReadDecompressedByBothClients()
+    {
+        var body = new MemoryStream();
+        using (var gzip = new GZipStream(body, CompressionLevel.Fastest, leaveOpen: true))
+            gzip.Write("""{"version":"1.0.0"}"""u8);
+        using var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
+        var serve = Task.Run(async () =>
+        {
+            for (var i = 0; i < 2; i++)
+            {
+                using var socket = await listener.AcceptSocketAsync();
+                await socket.ReceiveAsync(new byte[4096]);
+                var head = $"HTTP/1.1 200 OK\r\nContent-Encoding: gzip\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n";
+                await socket.SendAsync(Encoding.ASCII.GetBytes(head).Concat(body.ToArray()).ToArray());
+            }
+        });
+
+        var factory = new OptimizedHttpClientFactory();
+        Assert.Equal("""{"version":"1.0.0"}""", await factory.CreateClient(url).GetStringAsync("api/version/latest"));
+        Assert.Equal("""{"version":"1.0.0"}""", await factory.CreateDownloadClient(url).GetStringAsync("version.json"));
+        await serve;
     }
 }

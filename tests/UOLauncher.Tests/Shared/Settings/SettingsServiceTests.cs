@@ -118,6 +118,18 @@ public class SettingsServiceTests
         Assert.False(await service.AutoDetectClientPathsAsync());
     }
 
+    [Fact]
+    public void PermissionProbesTryTheNearestExistingFolder()
+    {
+        var permissions = new WindowsPermissionService(new SilentNotifier());
+
+        // A relative path none of whose folders exist ends at the working directory.
+        Assert.True(permissions.CanCreateDirectory(Path.Combine($"missing-{Guid.NewGuid()}", "Game")));
+        // A game folder not made yet is probed where it would be made, not in the temp folder.
+        Assert.False(permissions.CanWriteToDirectory("/proc/NorveRio Shard"));
+        Assert.True(permissions.CanWriteToDirectory(Path.Combine(Path.GetTempPath(), $"missing-{Guid.NewGuid()}", "Game")));
+    }
+
     private static void Touch(string file)
     {
         Directory.CreateDirectory(Path.GetDirectoryName(file)!);
