@@ -14,13 +14,7 @@ public class OptimizedHttpClientFactoryTests
         using var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        var serve = Task.Run(async () =>
-        {
-            using var socket = await listener.AcceptSocketAsync();
-            var buffer = new byte[4096];
-            await socket.ReceiveAsync(buffer);
-            await socket.SendAsync(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 2\r\nConnection: close\r\n\r\nok"));
-        });
+        var serve = ServeAsync(listener, Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 2\r\nConnection: close\r\n\r\nok"), 1);
 
         var factory = new OptimizedHttpClientFactory();
         var first = factory.CreateClient($"http://127.0.0.1:{port}");
@@ -48,20 +42,23 @@ public class OptimizedHttpClientFactoryTests
         using var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         var url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
-        var serve = Task.Run(async () =>
-        {
-            for (var i = 0; i < 2; i++)
-            {
-                using var socket = await listener.AcceptSocketAsync();
-                await socket.ReceiveAsync(new byte[4096]);
-                var head = $"HTTP/1.1 200 OK\r\nContent-Encoding: gzip\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n";
-                await socket.SendAsync(Encoding.ASCII.GetBytes(head).Concat(body.ToArray()).ToArray());
-            }
-        });
+        var head = $"HTTP/1.1 200 OK\r\nContent-Encoding: gzip\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n";
+        var serve = ServeAsync(listener, Encoding.ASCII.GetBytes(head).Concat(body.ToArray()).ToArray(), 2);
 
         var factory = new OptimizedHttpClientFactory();
         Assert.Equal("""{"version":"1.0.0"}""", await factory.CreateClient(url).GetStringAsync("api/version/latest"));
         Assert.Equal("""{"version":"1.0.0"}""", await factory.CreateDownloadClient(url).GetStringAsync("version.json"));
         await serve;
     }
+
+    /// <summary>Answers each of the next connections with the same raw response, then closes it.</summary>
+    private static Task ServeAsync(TcpListener listener, byte[] response, int connections) => Task.Run(async () =>
+    {
+        for (var i = 0; i < connections; i++)
+        {
+            using var socket = await listener.AcceptSocketAsync();
+            await socket.ReceiveAsync(new byte[4096]);
+            await socket.SendAsync(response);
+        }
+    });
 }
