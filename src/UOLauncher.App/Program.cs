@@ -25,7 +25,7 @@ internal static class Program
         BuildAvaloniaApp().StartWithClassicDesktopLifetime(args);
 
     public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<global::UOLauncher.App.App>()
+        AppBuilder.Configure<App>()
             .UsePlatformDetect()
             .WithInterFont()
             .With(new FontManagerOptions

@@ -874,8 +874,8 @@ namespace UOLauncher.Client
                     _newsViewModel.NewsItems.Clear();
                     // Shows the first five items in the order the server returned them; no sorting
                     // happens here.
-                    var sortedNews = newsList.Take(5).ToList(); // Mostrar apenas as 5 primeiras notícias
-                    foreach (var news in sortedNews)
+                    var firstNews = newsList.Take(5).ToList(); // Mostrar apenas as 5 primeiras notícias
+                    foreach (var news in firstNews)
                     {
                         _newsViewModel.NewsItems.Add(news);
                     }

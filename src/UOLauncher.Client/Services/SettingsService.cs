@@ -403,8 +403,7 @@ public class SettingsService : ISettingsService
                 return filePath;
                 
             // Busca em subdiretórios
-            var subDirectories = Directory.GetDirectories(directory);
-            foreach (var subDir in subDirectories)
+            foreach (var subDir in Directory.GetDirectories(directory))
             {
                 // Unreadable folders are skipped without aborting the search, so a match in a
                 // sibling folder can still be found.
