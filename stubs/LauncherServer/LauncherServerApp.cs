@@ -1,4 +1,4 @@
-// Stand-in for the shard's launcher server: serves the contract of GAPS.md section 7 from a data folder.
+// Stand-in for the shard's launcher server: serves the launcher's API (news and its hub, versions, patches, files, languages, game clients) from a data folder.
 using System.Security.Cryptography;
 using System.Text.Json;
 using Microsoft.AspNetCore.SignalR;

@@ -4,7 +4,7 @@ using UOLauncher.Shared.Services;
 namespace UOLauncher.App.Services;
 
 /// <summary>
-/// Runs view-model changes on Avalonia's UI thread, in the order they were asked for, as 001's
+/// Runs view-model changes on Avalonia's UI thread, in the order they were asked for, as the WPF client's
 /// Dispatcher.Invoke did: at once on the UI thread itself, otherwise queued at Normal priority, the
 /// priority awaited continuations resume at, so a change cannot land after the work that followed it.
 /// </summary>

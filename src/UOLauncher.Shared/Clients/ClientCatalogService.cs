@@ -36,7 +36,7 @@ public class ClientCatalogService
     }
 
     /// <summary>
-    /// 001's path rule: the configured path (ClassicUOPath/TazUOPath) when that file exists, else GamePath +
+    /// The WPF client's path rule: the configured path (ClassicUOPath/TazUOPath) when that file exists, else GamePath +
     /// the profile's ExecutablePath; null when neither can be formed (no game folder, unknown client).
     /// The caller checks that the returned file exists.
     /// </summary>

@@ -4,7 +4,7 @@ using UOLauncher.Shared.Platform;
 namespace UOLauncher.Shared.Clients;
 
 /// <summary>
-/// Starts a game client in its own folder. Port of the start in 001 MainWindow.PlayButton_Click.
+/// Starts a game client in its own folder. Port of the start in the WPF client's MainWindow.PlayButton_Click.
 /// </summary>
 public class ClientLauncher
 {

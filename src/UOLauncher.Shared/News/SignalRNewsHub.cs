@@ -4,7 +4,7 @@ namespace UOLauncher.Shared.News;
 
 /// <summary>
 /// The server's news hub: raises NewsUpdated when the server says the news changed.
-/// Port of 001 MainWindow.ConnectToNewsHubAsync.
+/// Port of the WPF client's MainWindow.ConnectToNewsHubAsync.
 /// </summary>
 public sealed class SignalRNewsHub : IAsyncDisposable
 {

@@ -4,7 +4,7 @@ namespace UOLauncher.Shared.Services;
 
 /// <summary>
 /// Probes permissions by actually creating and deleting files and folders, and can relaunch the
-/// launcher elevated through UAC. Port of 001 Services/PermissionService.cs; messages and the
+/// launcher elevated through UAC. Port of the WPF client's PermissionService; messages and the
 /// yes/no question go through IUserNotifier.
 /// </summary>
 public class WindowsPermissionService : IPermissionService

@@ -9,7 +9,7 @@ namespace UOLauncher.Shared.ViewModels;
 
 /// <summary>
 /// The launcher's main window: client choice, play, verify/download with its progress, settings and news.
-/// Port of 001 MainWindow.xaml.cs; panels shown or hidden there are IsVerifying/IsDownloading here.
+/// Port of the WPF client's MainWindow; panels shown or hidden there are IsVerifying/IsDownloading here.
 /// </summary>
 public partial class MainViewModel : ObservableObject
 {
@@ -38,7 +38,7 @@ public partial class MainViewModel : ObservableObject
     // Client selection
     private string _selectedClient = KnownGameClients.ClassicUO;
 
-    // Play starts disabled, as 001's PlayButton does, until CheckIfCanPlay finds the client.
+    // Play starts disabled, as the WPF client's PlayButton does, until CheckIfCanPlayAsync finds the client.
     private bool _canPlay;
 
     [ObservableProperty]
@@ -130,7 +130,7 @@ public partial class MainViewModel : ObservableObject
     }
 
     /// <summary>
-    /// What 001's window did when it opened: admin check, authentication, client choice and status,
+    /// What the WPF client's window did when it opened: admin check, authentication, client choice and status,
     /// whether the game can start, the news, and the verification when AutoCheckUpdates is set.
     /// Runs once; the window raises Opened again when it comes back from the tray.
     /// </summary>
@@ -213,9 +213,7 @@ public partial class MainViewModel : ObservableObject
     [RelayCommand]
     private async Task OpenSettingsAsync()
     {
-        var result = await _settingsDialog.ShowAsync();
-
-        if (result)
+        if (await _settingsDialog.ShowAsync())
         {
             // Settings were saved, invalidate cache and refresh game path status
             _settingsService.InvalidateCache();
@@ -232,7 +230,7 @@ public partial class MainViewModel : ObservableObject
             var settings = await _settingsService.LoadSettingsAsync();
 
             // Existence is checked again at click time because the files may have changed since
-            // CheckIfCanPlay ran.
+            // CheckIfCanPlayAsync ran.
             if (string.IsNullOrEmpty(settings.GamePath))
             {
                 await _notifier.ShowWarningAsync("Erro", "Configure o caminho do jogo primeiro.");
@@ -266,7 +264,7 @@ public partial class MainViewModel : ObservableObject
     }
 
     /// <summary>
-    /// The command is disabled while it runs, as 001 disabled the Verify button.
+    /// The command is disabled while it runs, as the WPF client disabled the Verify button.
     /// </summary>
     [RelayCommand]
     private async Task VerifyAsync()

@@ -10,7 +10,8 @@ namespace UOLauncher.Shared.ViewModels;
 
 /// <summary>
 /// The news list: loaded at start, every 5 minutes (sooner after failures) and whenever the hub
-/// says the news changed. Port of 001 MainWindow's LoadNewsAsync, hub hookup and NewsItem_MouseDown.
+/// says the news changed. Port of the WPF client's MainWindow: LoadNewsAsync,
+/// the hub hookup and NewsItem_MouseDown.
 /// </summary>
 public partial class NewsViewModel : ObservableObject, IAsyncDisposable
 {

@@ -7,8 +7,8 @@ using UOLauncher.Shared.Services;
 namespace UOLauncher.Shared.ViewModels;
 
 /// <summary>
-/// The settings window, field by field. Port of 001 SettingsViewModel's per-field part; dialogs go
-/// through IFilePickerService and IUserNotifier, colours are colour names.
+/// The settings window, field by field. Port of the per-field part of the WPF client's
+/// SettingsViewModel; dialogs go through IFilePickerService and IUserNotifier, colours are colour names.
 /// </summary>
 public partial class SettingsViewModel : ObservableObject
 {
@@ -214,7 +214,7 @@ public partial class SettingsViewModel : ObservableObject
     [RelayCommand]
     private async Task TestConnectionAsync()
     {
-        // Without a given client, one of its own is made for this test, as 001 does.
+        // Without a given client, one of its own is made for this test, as the WPF client does.
         var ownClient = _connectionTestClient == null ? new HttpClient() : null;
         try
         {

@@ -7,7 +7,7 @@ using UOLauncher.Tests.Support;
 namespace UOLauncher.Tests.Client;
 
 /// <summary>
-/// The 001 client's verify path (its WPF-free files, linked into this project) against the stand-in server.
+/// The WPF client's verify path (its WPF-free files, linked into this project) against the stand-in server.
 /// </summary>
 public class ClientUpdateTests
 {
@@ -42,7 +42,7 @@ public class ClientUpdateTests
         }
     }
 
-    // Joined as MainWindow joins them: one HttpClient with BaseAddress, which AuthService configures.
+    // Joined as the WPF client's MainWindow joins them: one HttpClient with BaseAddress, which AuthService configures.
     private static (AuthService Auth, ApiService Api, UpdateService Updates) Join(StubServer server, string gamePath, string? token, Probe probe)
     {
         var http = new HttpClient(probe) { BaseAddress = new Uri(server.Url) };

@@ -54,7 +54,7 @@ public class MainViewModelTests
     }
 
     [Fact]
-    public async Task Verification_events_map_to_panel_and_final_texts_as_001_does()
+    public async Task Verification_events_map_to_panel_and_final_texts_as_the_WPF_client_does()
     {
         using var home = new TempHome();
         var recorder = new Recorder();
